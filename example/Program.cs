@@ -1,0 +1,26 @@
+// The start: `dotnet run --project example -- <scene>` plays the host for one component; with no
+// scene it lists them.
+using System;
+using System.Collections.Generic;
+
+public static class Program
+{
+    private static readonly Dictionary<string, (string, Action)> s_scenes = new Dictionary<string, (string, Action)>
+    {
+        ["ladder"] = ("ladder sight turning with the scope's zero index", Scenes.LadderScene),
+        ["stockfix"] = ("shoulder stock put back after the host clears it", Scenes.StockFixScene),
+    };
+
+    public static int Main(string[] args)
+    {
+        if (args.Length == 0 || !s_scenes.ContainsKey(args[0]))
+        {
+            if (args.Length > 0) Console.WriteLine("unknown scene: " + args[0]);
+            Console.WriteLine("scenes:");
+            foreach (KeyValuePair<string, (string, Action)> scene in s_scenes) Console.WriteLine("  " + scene.Key + " - " + scene.Value.Item1);
+            return args.Length == 0 ? 0 : 1;
+        }
+        s_scenes[args[0]].Item2();
+        return 0;
+    }
+}
