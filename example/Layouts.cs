@@ -37,4 +37,30 @@ public static class Layouts
         stock.Attachment.curMount = Part("StockMount", firearm.gameObject).AddComponent<FVRFireArmAttachmentMount>();
         return stock;
     }
+
+    /// <summary>A loaded launcher with its arming lever (0.2 m of travel along Z) and sight cover.</summary>
+    public static AT4 Launcher()
+    {
+        GameObject root = Part("AT4");
+        AT4 launcher = root.AddComponent<AT4>();
+        launcher.MuzzlePos = Part("Muzzle", root, new Vector3(0f, 0f, 0.5f)).transform;
+        launcher.Chamber = Part("Chamber", root).AddComponent<FVRFireArmChamber>();
+        launcher.Trigger = Part("Trigger", root, new Vector3(0f, -0.05f, 0f)).transform;
+        GameObject lever = Part("ArmingLever", root);
+        launcher.ArmingLever = lever.AddComponent<AT4ArmingLever>();
+        launcher.ArmingLever.Weapon = launcher;
+        launcher.ArmingLever.LeverRoot = Part("LeverRoot", root, new Vector3(0f, 0.05f, -0.1f)).transform;
+        launcher.ArmingLever.RearPoint = Part("LeverRear", root, new Vector3(0f, 0.05f, -0.1f)).transform;
+        launcher.ArmingLever.ForwardPoint = Part("LeverForward", root, new Vector3(0f, 0.05f, 0.1f)).transform;
+        AT4SightCover cover = Part("SightCover", root).AddComponent<AT4SightCover>();
+        cover.Sight = Part("Sight", root, new Vector3(0f, 0.06f, 0f)).transform;
+        cover.Cover = Part("Cap", root, new Vector3(0f, 0.08f, -0.2f)).transform;
+        cover.CoverRearPos = Part("CoverRear", root, new Vector3(0f, 0.08f, -0.2f)).transform;
+        cover.CoverForwardPos = Part("CoverForward", root, new Vector3(0f, 0.08f, 0f)).transform;
+        cover.SightUpLocalPos = new Vector3(0f, 0.04f, 0f);
+        cover.SightUpRot = new Vector3(60f, 0f, 0f);
+        root.SetActive(true);
+        launcher.Chamber.Autochamber(FireArmRoundClass.HE);
+        return launcher;
+    }
 }

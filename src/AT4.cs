@@ -31,6 +31,7 @@ public class AT4 : SimpleLauncher
         if (ArmingLever != null && ArmingLever.IsArmed)
         {
             Chamber.Fire();
+            Fire(Chamber, MuzzlePos, true, 1f, -1f);
             FireMuzzleSmoke();
             // Firing starts the self-destruct countdown at once.
             hasFired = true;
