@@ -63,4 +63,52 @@ public static class Layouts
         launcher.Chamber.Autochamber(FireArmRoundClass.HE);
         return launcher;
     }
+
+    /// <summary>The player body as the game keeps it (GM.CurrentPlayerBody), with its head and a hitbox
+    /// collider on AgentBody.</summary>
+    public static FVRPlayerBody Player(int iff = 0)
+    {
+        GameObject body = Part("PlayerBody");
+        FVRPlayerBody player = body.AddComponent<FVRPlayerBody>();
+        player.PlayerIFF = iff;
+        player.Head = Part("Head", body, new Vector3(0f, 1.7f, 0f)).transform;
+        GameObject torso = Part("Torso", body, new Vector3(0f, 1.2f, 0f));
+        torso.layer = LayerMask.NameToLayer("AgentBody");
+        torso.AddComponent<SphereCollider>().radius = 0.3f;
+        torso.AddComponent<FVRPlayerHitbox>();
+        body.SetActive(true);
+        GM.CurrentPlayerBody = player;
+        return player;
+    }
+
+    /// <summary>A revolving launcher with five chambers on its cylinder, loaded as a save restores it
+    /// (-1 for an empty chamber).</summary>
+    public static Arwen RevolvingLauncher(params int[] rounds)
+    {
+        GameObject root = Part("Arwen");
+        Arwen arwen = root.AddComponent<Arwen>();
+        arwen.MuzzlePos = Part("Muzzle", root, new Vector3(0f, 0f, 0.4f)).transform;
+        arwen.EjectionPos = Part("EjectionPort", root, new Vector3(0.04f, 0.03f, 0f)).transform;
+        arwen.Trigger = Part("Trigger", root, new Vector3(0f, -0.05f, 0f)).transform;
+        arwen.Hammer = Part("Hammer", root, new Vector3(0f, 0.04f, -0.1f)).transform;
+        arwen.BoltTransform = Part("Bolt", root).transform;
+        arwen.Point_Bolt_Forward = Part("BoltForward", root).transform;
+        arwen.Point_Bolt_Rear = Part("BoltRear", root, new Vector3(0f, 0f, -0.03f)).transform;
+        arwen.SafetySwitchLeft = Part("SafetyLeft", root).transform;
+        arwen.SafetySwitchRight = Part("SafetyRight", root).transform;
+        GameObject cylinder = Part("Cylinder", root, new Vector3(0f, 0f, 0.05f));
+        arwen.Cylinder = cylinder.AddComponent<ArwenCylinder>();
+        arwen.Cylinder.Arwen = arwen;
+        arwen.Chambers = new FVRFireArmChamber[5];
+        for (int i = 0; i < 5; i++)
+        {
+            GameObject chamber = Part("Chamber" + i, cylinder, Quaternion.Euler(0f, 0f, 72f * i) * new Vector3(0f, 0.04f, 0f));
+            arwen.Chambers[i] = chamber.AddComponent<FVRFireArmChamber>();
+            arwen.Chambers[i].ProxyRound = Part("Proxy", chamber).transform;
+            arwen.Chambers[i].ProxyRound.gameObject.SetActive(false);
+        }
+        root.SetActive(true);
+        arwen.SetLoadedChambers(new List<int>(rounds).ConvertAll(r => (FireArmRoundClass)r));
+        return arwen;
+    }
 }

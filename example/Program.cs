@@ -10,6 +10,7 @@ public static class Program
         ["ladder"] = ("ladder sight turning with the scope's zero index", Scenes.LadderScene),
         ["stockfix"] = ("shoulder stock put back after the host clears it", Scenes.StockFixScene),
         ["at4"] = ("launcher armed by its lever, fired, then destroyed out of the hand", Scenes.AT4Scene),
+        ["arwen"] = ("five-chamber revolving launcher: fire, safety, loading, spinning, save", Scenes.ArwenScene),
         ["at4sight"] = ("launcher sight cover dragged up", Scenes.AT4SightScene),
     };
 

@@ -85,4 +85,89 @@ public static class Scenes
             Console.WriteLine("hand at " + pos + ": cover at " + cover.Cover.position + ", sight at " + cover.Sight.localPosition + " angles " + cover.Sight.localEulerAngles);
         }
     }
+
+    private static void Pull(FVRViveHand hand, float trigger, int frames = 1)
+    {
+        hand.Input.TriggerFloat = trigger;
+        Frames(frames);
+    }
+
+    private static string Chambers(Arwen arwen)
+    {
+        return string.Join(" ", Array.ConvertAll(arwen.Chambers, c => !c.IsFull ? "empty" : c.IsSpent ? "spent" : c.GetRound().RoundClass.ToString()));
+    }
+
+    public static void ArwenScene()
+    {
+        Layouts.Player();
+        Arwen arwen = Layouts.RevolvingLauncher(1, -1, 2, 1, 1);
+        FVRViveHand right = NewHand("RightHand");
+        FVRViveHand left = NewHand("LeftHand");
+        Console.WriteLine("chambers: " + Chambers(arwen));
+        Grab(right, arwen);
+        Pull(right, 0.5f);
+        Console.WriteLine("trigger 0.5: trigger " + Round(arwen.Trigger.localEulerAngles.x) + " deg, hammer " + Round(arwen.Hammer.localEulerAngles.x)
+            + " deg, bolt at " + arwen.BoltTransform.localPosition.z.ToString("0.000") + ", shell nudged " + arwen.Chambers[0].ProxyRound.localPosition.z.ToString("0.0000"));
+        Pull(right, 0.95f);
+        Pull(right, 0.3f);
+        Pull(right, 0.05f, 20);
+        Console.WriteLine("after the shot and release: chambers " + Chambers(arwen) + ", cylinder at " + Round(arwen.Cylinder.transform.localEulerAngles.z) + " deg (chamber " + arwen.Cylinder.GetClosestChamberIndex() + ")");
+
+        FVRFireArmRound round = new GameObject("HE round").AddComponent<FVRFireArmRound>();
+        round.RoundClass = FireArmRoundClass.HE;
+        arwen.Chambers[1].SetRound(round);
+        Frames(20);
+        Console.WriteLine("round put into the current chamber 1: chambers " + Chambers(arwen) + ", cylinder at chamber " + arwen.Cylinder.GetClosestChamberIndex());
+        Pull(right, 1f);
+        Console.WriteLine("chamber 0 pulled (empty)");
+        Pull(right, 0f, 20);
+        Pull(right, 1f);
+        Pull(right, 0f, 20);
+        Console.WriteLine("chambers " + Chambers(arwen) + ", cylinder at chamber " + arwen.Cylinder.GetClosestChamberIndex());
+        arwen.Chambers[2].SetRound(null);
+        Frames(20);
+        Console.WriteLine("round taken out of the current chamber 2: chambers " + Chambers(arwen) + ", cylinder at chamber " + arwen.Cylinder.GetClosestChamberIndex());
+
+        right.Input.TouchpadAxes = new Vector2(-1f, 0f);
+        Press(right, i => i.TouchpadDown = true);
+        Console.WriteLine("left touchpad: safety switches at " + Round(arwen.SafetySwitchLeft.localEulerAngles.x) + " deg");
+        Pull(right, 1f);
+        Console.WriteLine("safety on, trigger 1: hammer " + Round(arwen.Hammer.localEulerAngles.x) + " deg, chambers " + Chambers(arwen));
+        Pull(right, 0f);
+        Press(right, i => i.TouchpadDown = true);
+
+        GM.CurrentSceneSettings.IsAmmoInfinite = true;
+        Pull(right, 1f);
+        Console.WriteLine("infinite ammo, fired chamber 3: chambers " + Chambers(arwen));
+        GM.CurrentSceneSettings.IsAmmoInfinite = false;
+        Pull(right, 0f, 20);
+        Pull(right, 1f);
+        Console.WriteLine("chamber 4 fired, then the launcher is let go mid-pull:");
+        Release(right);
+        Frames(20);
+        Console.WriteLine("chambers " + Chambers(arwen) + ", trigger " + Round(arwen.Trigger.localEulerAngles.x) + " deg, cylinder at chamber " + arwen.Cylinder.GetClosestChamberIndex());
+
+        round = new GameObject("Smoke round").AddComponent<FVRFireArmRound>();
+        round.RoundClass = FireArmRoundClass.Smoke;
+        arwen.Chambers[2].SetRound(round);
+        Frames();
+        Console.WriteLine("round put into chamber 2: chambers " + Chambers(arwen));
+        System.Collections.Generic.List<FireArmRoundClass> saved = arwen.GetChamberRoundList();
+        Console.WriteLine("saved chambers: " + string.Join(", ", saved.ConvertAll(r => (int)r)));
+        Arwen restored = Layouts.RevolvingLauncher(saved.ConvertAll(r => (int)r).ToArray());
+        Frames(20);
+        Console.WriteLine("restored on a new launcher: chambers " + Chambers(restored) + ", cylinder at chamber " + restored.Cylinder.GetClosestChamberIndex());
+
+        Grab(left, arwen.Cylinder);
+        left.Input.VelLinearWorld = new Vector3(0f, -0.5f, 0f);
+        Frames(10);
+        Console.WriteLine("cylinder spun by hand for 10 frames: at " + Round(arwen.Cylinder.transform.localEulerAngles.z) + " deg");
+        Release(left);
+        Frames(120);
+        Console.WriteLine("let go, coasted and snapped: at " + Round(arwen.Cylinder.transform.localEulerAngles.z) + " deg (chamber " + arwen.Cylinder.GetClosestChamberIndex() + ")");
+        Grab(right, arwen);
+        Pull(right, 1f);
+        Console.WriteLine("trigger pulled: chambers " + Chambers(arwen));
+
+    }
 }
