@@ -111,4 +111,54 @@ public static class Layouts
         arwen.SetLoadedChambers(new List<int>(rounds).ConvertAll(r => (FireArmRoundClass)r));
         return arwen;
     }
+
+    /// <summary>A closed-bolt rifle with its bolt, charging handle, bolt release button and bolt catch.</summary>
+    public static ClosedBoltWeapon ClosedBoltRifle()
+    {
+        GameObject root = Part("Rifle");
+        ClosedBoltWeapon rifle = root.AddComponent<ClosedBoltWeapon>();
+        rifle.MuzzlePos = Part("Muzzle", root, new Vector3(0f, 0f, 0.6f)).transform;
+        rifle.Bolt = Part("Bolt", root).AddComponent<ClosedBolt>();
+        rifle.Handle = Part("ChargingHandle", root, new Vector3(0f, 0.03f, -0.1f)).AddComponent<ClosedBoltHandle>();
+        rifle.Handle.Weapon = rifle;
+        rifle.Chamber = Part("Chamber", root).AddComponent<FVRFireArmChamber>();
+        Part("BoltRelease", root, new Vector3(-0.02f, 0f, 0f)).AddComponent<AdvanceCloseBoltRelease>();
+        root.AddComponent<ClosedBoltHandleCatch>();
+        root.SetActive(true);
+        return rifle;
+    }
+
+    /// <summary>A rifle with a folding bayonet hinged about Z under its muzzle, with a blade collider.</summary>
+    public static AdvanceToggleableBayonet BayonetRifle()
+    {
+        GameObject root = Part("Rifle");
+        FVRFireArm rifle = root.AddComponent<FVRFireArm>();
+        rifle.MuzzlePos = Part("Muzzle", root, new Vector3(0f, 0f, 0.6f)).transform;
+        rifle.StockPos = Part("StockPos", root, new Vector3(0f, 0f, -0.3f)).transform;
+        rifle.MP.StabDamageBCP = new Vector3(20f, 0f, 0f);
+        GameObject hinge = Part("BayonetHinge", root, new Vector3(0f, -0.02f, 0.55f));
+        AdvanceToggleableBayonet bayonet = hinge.AddComponent<AdvanceToggleableBayonet>();
+        bayonet.MotionAxis = AdvanceToggleableBayonet.BayonetAxis.Z;
+        GameObject blade = Part("Blade", hinge, new Vector3(0f, 0f, 0.1f));
+        blade.layer = LayerMask.NameToLayer("NoCol");
+        bayonet.BladeColliders = new Collider[] { blade.AddComponent<BoxCollider>() };
+        bayonet.BayonetTip = Part("BayonetTip", hinge, new Vector3(0f, 0f, 0.25f)).transform;
+        root.SetActive(true);
+        return bayonet;
+    }
+
+    /// <summary>A hammer-fired under-barrel gun with a live round in its chamber.</summary>
+    public static AttachableHammerFirearm UnderBarrelGun()
+    {
+        GameObject root = Part("UnderBarrelGun");
+        AttachableHammerFirearm gun = root.AddComponent<AttachableHammerFirearm>();
+        gun.MuzzlePos = Part("Muzzle", root, new Vector3(0f, 0f, 0.3f)).transform;
+        gun.Hammer = Part("Hammer", root, new Vector3(0f, 0.02f, -0.05f)).transform;
+        gun.Trigger = Part("Trigger", root, new Vector3(0f, -0.03f, 0f)).transform;
+        gun.TriggerForwardBackRots = new Vector2(0f, 20f);
+        gun.Chamber = Part("Chamber", root).AddComponent<FVRFireArmChamber>();
+        root.SetActive(true);
+        gun.Chamber.Autochamber(FireArmRoundClass.Buckshot);
+        return gun;
+    }
 }

@@ -11,6 +11,10 @@ public static class Program
         ["stockfix"] = ("shoulder stock put back after the host clears it", Scenes.StockFixScene),
         ["at4"] = ("launcher armed by its lever, fired, then destroyed out of the hand", Scenes.AT4Scene),
         ["arwen"] = ("five-chamber revolving launcher: fire, safety, loading, spinning, save", Scenes.ArwenScene),
+        ["boltrelease"] = ("closed-bolt release button: slaps, cooldown, direction, grab and click", Scenes.BoltReleaseScene),
+        ["boltcatch"] = ("closed-bolt catch from the handle hand or the firing hand; chamber access", Scenes.BoltCatchScene),
+        ["bayonet"] = ("folding bayonet deployed and stowed", Scenes.BayonetScene),
+        ["hammer"] = ("hammer-fired under-barrel gun: cock, fire, reset", Scenes.HammerScene),
         ["at4sight"] = ("launcher sight cover dragged up", Scenes.AT4SightScene),
     };
 

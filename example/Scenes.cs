@@ -170,4 +170,123 @@ public static class Scenes
         Console.WriteLine("trigger pulled: chambers " + Chambers(arwen));
 
     }
+
+    private static void Poke(AdvanceCloseBoltRelease button, FVRViveHand hand, Vector3 velocity)
+    {
+        hand.Input.VelLinearWorld = velocity;
+        button.Poke(hand);
+        Console.WriteLine(hand.name + " pokes at " + velocity + ": bolt locked " + button.Weapon.Bolt.IsBoltLocked());
+    }
+
+    /// <summary>The bolt pulled back to the lock point and caught there.</summary>
+    public static void LockBack(ClosedBoltWeapon rifle)
+    {
+        rifle.Bolt.CurPos = ClosedBolt.BoltPos.Locked;
+        rifle.Bolt.LockBolt();
+    }
+
+    public static void BoltReleaseScene()
+    {
+        ClosedBoltWeapon rifle = Layouts.ClosedBoltRifle();
+        AdvanceCloseBoltRelease button = rifle.GetComponentInChildren<AdvanceCloseBoltRelease>();
+        FVRViveHand right = NewHand("RightHand");
+        FVRViveHand left = NewHand("LeftHand");
+        Grab(right, rifle);
+        LockBack(rifle);
+        Poke(button, right, new Vector3(0f, 0f, -2f));
+        Poke(button, left, new Vector3(0f, 0f, -0.3f));
+        Poke(button, left, new Vector3(0f, 0f, -1f));
+        LockBack(rifle);
+        Frames(6);
+        Poke(button, left, new Vector3(0f, 0f, -1f));
+        Frames(7);
+        Poke(button, left, new Vector3(0f, 0f, -1f));
+        button.CheckSlapDirection = true;
+        LockBack(rifle);
+        Frames(13);
+        Poke(button, left, new Vector3(0f, 0f, 1f));
+        Poke(button, left, new Vector3(0.3f, 0f, -1f));
+        LockBack(rifle);
+        Grab(left, button);
+        Frames();
+        Press(left, i => i.TriggerDown = true);
+        Console.WriteLine("button grabbed, trigger pressed: bolt locked " + rifle.Bolt.IsBoltLocked() + ", button held " + button.IsHeld);
+    }
+
+    public static void BoltCatchScene()
+    {
+        ClosedBoltWeapon rifle = Layouts.ClosedBoltRifle();
+        FVRViveHand right = NewHand("RightHand");
+        FVRViveHand left = NewHand("LeftHand", true);
+        Grab(right, rifle);
+        Grab(left, rifle.Handle);
+        rifle.Bolt.CurPos = ClosedBolt.BoltPos.ForwardToMid;
+        Press(left, i => i.AXButtonDown = true);
+        Console.WriteLine("bolt half back, AX: locked " + rifle.Bolt.IsBoltLocked() + ", chamber accessible " + rifle.Chamber.IsAccessible);
+        rifle.Bolt.CurPos = ClosedBolt.BoltPos.Locked;
+        Frames();
+        Console.WriteLine("bolt at the lock point: chamber accessible " + rifle.Chamber.IsAccessible);
+        Press(left, i => i.AXButtonDown = true);
+        Console.WriteLine("AX: locked " + rifle.Bolt.IsBoltLocked() + ", handle held " + rifle.Handle.IsHeld);
+        rifle.ExtractedRound = new GameObject("Extracted round").AddComponent<FVRFireArmRound>();
+        Frames();
+        Console.WriteLine("an extracted round in the way: chamber accessible " + rifle.Chamber.IsAccessible);
+        rifle.ExtractedRound = null;
+        rifle.Bolt.ReleaseBolt();
+        Frames();
+        Console.WriteLine("bolt released: chamber accessible " + rifle.Chamber.IsAccessible);
+
+        right.Input.TouchpadPressed = true;
+        right.Input.TouchpadAxes = new Vector2(1f, 0f);
+        Frames();
+        Console.WriteLine("firing hand holds the touchpad right, bolt forward: locked " + rifle.Bolt.IsBoltLocked());
+        rifle.Bolt.CurPos = ClosedBolt.BoltPos.Locked;
+        Frames();
+        Console.WriteLine("bolt racked to the lock point: locked " + rifle.Bolt.IsBoltLocked());
+    }
+
+    public static void BayonetScene()
+    {
+        AdvanceToggleableBayonet bayonet = Layouts.BayonetRifle();
+        FVRFireArm rifle = bayonet.GetComponentInParent<FVRFireArm>();
+        FVRViveHand hand = NewHand("LeftHand");
+        for (int click = 0; click < 2; click++)
+        {
+            bayonet.SimpleInteraction(hand);
+            for (int i = 0; i < 4; i++)
+            {
+                Frames(5);
+                Console.WriteLine("  blade at " + Round(bayonet.Bayonet.localEulerAngles.z) + " deg");
+            }
+            Console.WriteLine("melee: blade length " + rifle.MP.BladeLength + ", end point " + rifle.MP.EndPoint.name + ", stab damage " + rifle.MP.StabDamageBCP
+                + ", stab colliders " + rifle.MP.StabColliders.Count + ", blade layer " + LayerMask.LayerToName(bayonet.BladeColliders[0].gameObject.layer));
+        }
+        rifle.MP.IsJointedToObject = true;
+        bayonet.EnableDebugLogging = true;
+        bayonet.SimpleInteraction(hand);
+        Frames(20);
+        Console.WriteLine("blade at " + Round(bayonet.Bayonet.localEulerAngles.z) + " deg");
+    }
+
+    public static void HammerScene()
+    {
+        Layouts.Player();
+        AttachableHammerFirearm gun = Layouts.UnderBarrelGun();
+        FVRViveHand hand = NewHand("LeftHand");
+        Grab(hand, gun);
+        Pull(hand, 0.8f);
+        Console.WriteLine("uncocked, trigger 0.8: trigger at " + Round(gun.Trigger.localEulerAngles.x) + " deg, round " + (gun.Chamber.IsFull ? "in" : "gone"));
+        Pull(hand, 0f);
+        Press(hand, i => i.TouchpadUp = true);
+        Press(hand, i => i.TouchpadUp = true);
+        Console.WriteLine("touchpad up twice: hammer at " + Round(gun.Hammer.localEulerAngles.x) + " deg");
+        Pull(hand, 0.8f);
+        Console.WriteLine("trigger 0.8: hammer at " + Round(gun.Hammer.localEulerAngles.x) + " deg, round " + (gun.Chamber.IsFull ? "in" : "gone"));
+        Press(hand, i => i.TouchpadUp = true);
+        Pull(hand, 0.9f);
+        Console.WriteLine("cocked again, trigger held past 0.7 without falling below 0.2: hammer at " + Round(gun.Hammer.localEulerAngles.x) + " deg");
+        Pull(hand, 0.1f);
+        Pull(hand, 0.9f);
+        Console.WriteLine("trigger let out and pulled, no round:");
+    }
 }

@@ -159,7 +159,7 @@ public class RevolvingLauncherTests : WorldTest
         left.Input.VelLinearWorld = new Vector3(0f, -0.5f, 0f);
         Frames(10);
         Assert.Equal(60f, m_arwen.Cylinder.transform.localEulerAngles.z, 2);
-        Assert.Single(TakeLog().Split((char)10), l => l.Contains("Arwen: sound 42"));
+        Assert.Single(TakeLog().Split('\n'), l => l.Contains("Arwen: sound 42"));
         Release(left);
         Frames(120);
         Assert.Equal(216f, m_arwen.Cylinder.transform.localEulerAngles.z, 2);
