@@ -161,4 +161,127 @@ public static class Layouts
         gun.Chamber.Autochamber(FireArmRoundClass.Buckshot);
         return gun;
     }
+
+    public static AudioEvent Sound(string name)
+    {
+        return new AudioEvent { Name = name };
+    }
+
+    /// <summary>Static ground on the Environment layer, its top at y = 0.</summary>
+    public static BoxCollider Ground()
+    {
+        GameObject ground = new GameObject("Ground");
+        ground.layer = LayerMask.NameToLayer("Environment");
+        ground.transform.localPosition = new Vector3(0f, -0.5f, 0f);
+        BoxCollider box = ground.AddComponent<BoxCollider>();
+        box.size = new Vector3(20f, 1f, 20f);
+        return box;
+    }
+
+    /// <summary>An explosion prefab (kept inactive) with its blast and sound.</summary>
+    public static GameObject ExplosionPrefab()
+    {
+        GameObject prefab = Part("Explosion");
+        GrenadeExplosion blast = prefab.AddComponent<GrenadeExplosion>();
+        blast.MaxDam = 100f;
+        blast.ExplosiveForce = 50f;
+        blast.ExplosionRadius = 4f;
+        blast.ForceRadius = 5f;
+        blast.MaxStun = 2f;
+        blast.MaxBlind = 1f;
+        prefab.AddComponent<ExplosionSound>();
+        return prefab;
+    }
+
+    /// <summary>A Sosig of the given IFF standing at position: two links with colliders on AgentBody.</summary>
+    public static Sosig Sosig(Vector3 position, int iff)
+    {
+        GameObject root = Part("Sosig");
+        root.transform.position = position;
+        Sosig sosig = root.AddComponent<Sosig>();
+        sosig.E = root.AddComponent<AIEntity>();
+        sosig.E.IFFCode = iff;
+        foreach ((string name, float height) in new[] { ("Head", 1.6f), ("Torso", 1.1f) })
+        {
+            GameObject link = Part(name, root, new Vector3(0f, height, 0f));
+            link.layer = LayerMask.NameToLayer("AgentBody");
+            link.AddComponent<Rigidbody>();
+            link.AddComponent<SphereCollider>().radius = 0.2f;
+            SosigLink sosigLink = link.AddComponent<SosigLink>();
+            sosigLink.S = sosig;
+            sosig.Links.Add(sosigLink);
+        }
+        root.SetActive(true);
+        return sosig;
+    }
+
+    /// <summary>A bouncing mine with its pin ring, bottom part and a raycast point looking down.</summary>
+    public static BouncingBetty BouncingMine(Vector3 position)
+    {
+        GameObject root = Part("BouncingBetty");
+        root.transform.position = position;
+        root.AddComponent<Rigidbody>();
+        root.AddComponent<SphereCollider>().radius = 0.05f;
+        BouncingBetty mine = root.AddComponent<BouncingBetty>();
+        Part("Ring", root, new Vector3(0f, 0.06f, 0f)).AddComponent<PinnedGrenadeRing>();
+        mine.BottomPartToDisable = Part("BottomPart", root, new Vector3(0f, -0.03f, 0f));
+        mine.RaycastDir = Part("RaycastDir", root).transform;
+        mine.RaycastDir.localRotation = Quaternion.Euler(90f, 0f, 0f);
+        mine.StickLayer = LayerMask.GetMask("Environment");
+        mine.LM_Prox = LayerMask.GetMask("AgentBody");
+        mine.ArmSound = Sound("BettyArm");
+        mine.LaunchSound = Sound("BettyLaunch");
+        mine.SpawnOnSplode.Add(ExplosionPrefab());
+        mine.IFF = 1;
+        root.SetActive(true);
+        return mine;
+    }
+
+    /// <summary>A sticky grenade: lever (fake and real handle on a joint), LED, warning particles.</summary>
+    public static Semtex_MW4 StickyGrenade()
+    {
+        GameObject root = Part("Semtex");
+        root.AddComponent<Rigidbody>();
+        root.AddComponent<SphereCollider>().radius = 0.04f;
+        Semtex_MW4 semtex = root.AddComponent<Semtex_MW4>();
+        semtex.FakeHandle = Part("FakeHandle", root, new Vector3(0.03f, 0f, 0f));
+        semtex.RealHandle = Part("RealHandle", root, new Vector3(0.03f, 0f, 0f));
+        semtex.RealHandle.AddComponent<Rigidbody>().isKinematic = true;
+        semtex.RealHandle.SetActive(false);
+        semtex.LeverJoint = Part("LeverHinge", root).AddComponent<Joint>();
+        semtex.LightRenderer = Part("LED", root).AddComponent<Renderer>();
+        semtex.WarningParticles = Part("Sparks", root).AddComponent<ParticleSystem>();
+        semtex.AudEvent_SafetyLeverRelease = Sound("LeverRelease");
+        semtex.AudEvent_Beep = Sound("Beep");
+        semtex.AudEvent_Stick = Sound("Stick");
+        semtex.SpawnOnSplode.Add(ExplosionPrefab());
+        semtex.IFF = 1;
+        root.SetActive(true);
+        return semtex;
+    }
+
+    /// <summary>The stackable grenade's prefab (kept inactive): top and bottom collar triggers, the dock
+    /// listener, the bottom coupler, a booster prefab, and its own catalogue entry.</summary>
+    public static NammoScalableGrenade StackableGrenadePrefab()
+    {
+        GameObject root = Part("Nammo");
+        root.AddComponent<Rigidbody>();
+        root.AddComponent<BoxCollider>().size = new Vector3(0.05f, 0.1f, 0.05f);
+        NammoScalableGrenade grenade = root.AddComponent<NammoScalableGrenade>();
+        grenade.TopTrigger = Part("TopCollar", root, new Vector3(0f, 0.06f, 0f)).AddComponent<SphereCollider>();
+        grenade.BottomTrigger = Part("BottomCollar", root, new Vector3(0f, -0.06f, 0f)).AddComponent<SphereCollider>();
+        grenade.TopTrigger.isTrigger = grenade.BottomTrigger.isTrigger = true;
+        grenade.BottomTrigger.gameObject.AddComponent<NammoDockTriggerListener>().Grenade = grenade;
+        grenade.BottomCoupler = Part("BottomCoupler", root, new Vector3(0f, -0.07f, 0f)).AddComponent<NammoBottomCoupler>();
+        grenade.BottomCoupler.Grenade = grenade;
+        grenade.BoosterPrefab = Part("Booster");
+        grenade.BoosterPrefab.AddComponent<BoxCollider>();
+        grenade.BoosterPrefab.AddComponent<Rigidbody>();
+        grenade.SpawnOnSplode.Add(ExplosionPrefab());
+        grenade.AudEvent_Attach = Sound("Attach");
+        grenade.AudEvent_Detach = Sound("Detach");
+        grenade.ObjectWrapper = new FVRObject(root);
+        grenade.IFF = 1;
+        return grenade;
+    }
 }

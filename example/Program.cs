@@ -15,6 +15,9 @@ public static class Program
         ["boltcatch"] = ("closed-bolt catch from the handle hand or the firing hand; chamber access", Scenes.BoltCatchScene),
         ["bayonet"] = ("folding bayonet deployed and stowed", Scenes.BayonetScene),
         ["hammer"] = ("hammer-fired under-barrel gun: cock, fire, reset", Scenes.HammerScene),
+        ["betty"] = ("bouncing mine: pin, stick, arm, launch on a Sosig, explode", Scenes.BettyScene),
+        ["semtex"] = ("sticky grenade: lever, throw, stick to a Sosig, beeps, explosion", Scenes.SemtexScene),
+        ["nammo"] = ("stackable grenade: dock, refuse, detach, save, throw, scaled explosion", Scenes.NammoScene),
         ["at4sight"] = ("launcher sight cover dragged up", Scenes.AT4SightScene),
     };
 

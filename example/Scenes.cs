@@ -289,4 +289,142 @@ public static class Scenes
         Pull(hand, 0.9f);
         Console.WriteLine("trigger let out and pulled, no round:");
     }
+
+    /// <summary>The host delivers a collision with the collider, touching at point with that normal.</summary>
+    public static void Hit(Component target, Collider other, Vector3 point, Vector3 normal)
+    {
+        target.gameObject.SendMessage("OnCollisionEnter", new Collision(other, point, normal));
+    }
+
+    public static void BettyScene()
+    {
+        BoxCollider ground = Layouts.Ground();
+        BouncingBetty mine = Layouts.BouncingMine(new Vector3(0f, 0.3f, 0f));
+        FVRViveHand hand = NewHand("RightHand");
+        Frames();
+        Hit(mine, ground, new Vector3(0.1f, 0f, 0f), Vector3.up);
+        Console.WriteLine("pin in, hits the ground: kinematic " + mine.RootRigidbody.isKinematic + ", at " + mine.transform.position);
+        Grab(hand, mine.GetComponentInChildren<PinnedGrenadeRing>());
+        Release(hand);
+        Frames();
+        Hit(mine, ground, new Vector3(0.1f, 0f, 0f), Vector3.up);
+        Console.WriteLine("pin out, hits the ground: kinematic " + mine.RootRigidbody.isKinematic + ", at " + mine.transform.position + ", bottom part shown " + mine.BottomPartToDisable.activeSelf);
+        Seconds(0.5f);
+        Sosig sosig = Layouts.Sosig(new Vector3(4f, -1.1f, 0f), 2);
+        Frames();
+        Console.WriteLine("armed, a Sosig 4 m away: velocity " + mine.RootRigidbody.velocity);
+        sosig.transform.position = new Vector3(2.5f, -1.1f, 0f);
+        Console.WriteLine("the Sosig steps to 2.5 m:");
+        Frames();
+        Console.WriteLine("launched at " + mine.RootRigidbody.velocity + " m/s");
+        Seconds(0.5f);
+        Console.WriteLine("mine " + (mine != null ? "still there" : "destroyed"));
+
+        BouncingBetty resting = Layouts.BouncingMine(new Vector3(2f, 0.02f, 0f));
+        Grab(hand, resting.GetComponentInChildren<PinnedGrenadeRing>());
+        Release(hand);
+        Frames(2);
+        Console.WriteLine("second mine, pin out, at rest over the ground: kinematic " + resting.RootRigidbody.isKinematic + ", at " + resting.transform.position);
+        Grab(hand, resting);
+        Frames();
+        Console.WriteLine("picked up: kinematic " + resting.RootRigidbody.isKinematic);
+    }
+
+    private static string Led(Semtex_MW4 semtex)
+    {
+        MaterialPropertyBlock block = new MaterialPropertyBlock();
+        semtex.LightRenderer.GetPropertyBlock(block);
+        return block.GetColor(Shader.PropertyToID("_EmissionColor")).ToString();
+    }
+
+    public static void SemtexScene()
+    {
+        BoxCollider ground = Layouts.Ground();
+        Semtex_MW4 semtex = Layouts.StickyGrenade();
+        Sosig sosig = Layouts.Sosig(new Vector3(0f, 0f, 4f), 2);
+        FVRViveHand hand = NewHand("RightHand");
+        Grab(hand, semtex);
+        Press(hand, i => i.TouchpadDown = true);
+        Press(hand, i => i.TouchpadDown = true);
+        Console.WriteLine("lever popped in the hand: real handle flies at " + semtex.RealHandle.GetComponent<Rigidbody>().velocity + ", fused " + semtex.IsFused());
+        hand.Input.VelLinearWorld = new Vector3(0f, 1f, 6f);
+        Release(hand);
+        Frames(6);
+        Collider torso = sosig.Links[1].GetComponent<Collider>();
+        Hit(semtex, torso, new Vector3(0f, 1.1f, 3.8f), Vector3.back);
+        Console.WriteLine("thrown into a Sosig: kinematic " + semtex.RootRigidbody.isKinematic + ", ignores the head " + Physics.GetIgnoreCollision(semtex.GetComponent<Collider>(), sosig.Links[0].GetComponent<Collider>()));
+        sosig.transform.position += new Vector3(1f, 0f, 0f);
+        Frames();
+        Console.WriteLine("the Sosig steps 1 m right: grenade at " + semtex.transform.position);
+        Grab(hand, semtex);
+        Console.WriteLine("picked up: kinematic " + semtex.RootRigidbody.isKinematic + ", ignores the head " + Physics.GetIgnoreCollision(semtex.GetComponent<Collider>(), sosig.Links[0].GetComponent<Collider>()));
+        Release(hand);
+        Frames();
+        Hit(semtex, ground, new Vector3(1f, 0f, 3f), Vector3.up);
+        for (int i = 0; i < 5; i++)
+        {
+            Seconds(0.5f);
+            Console.WriteLine("fuse " + Round(semtex.FuseTime()) + " s left: LED " + Led(semtex) + ", particles playing " + semtex.WarningParticles.isPlaying);
+        }
+        Seconds(0.6f);
+        Console.WriteLine("grenade " + (semtex != null ? "still there" : "gone"));
+    }
+
+    private static NammoScalableGrenade Spawn(NammoScalableGrenade prefab, float x)
+    {
+        return UnityEngine.Object.Instantiate(prefab, new Vector3(x, 1f, 0f), Quaternion.identity);
+    }
+
+    /// <summary>The host delivers incoming's top collar entering receiver's bottom collar.</summary>
+    public static void Dock(NammoScalableGrenade incoming, NammoScalableGrenade receiver)
+    {
+        receiver.BottomTrigger.gameObject.SendMessage("OnTriggerEnter", incoming.TopTrigger);
+        Frames();
+    }
+
+    private static string Stack(NammoScalableGrenade g)
+    {
+        return "stack " + g.StackCount + ", size " + g.Size + ", throw x" + g.ThrowVelMultiplier.ToString("0.###") + ", bottom collar at " + g.BottomTrigger.transform.localPosition
+            + ", coupler " + (g.BottomCoupler.gameObject.activeSelf ? "on" : "off");
+    }
+
+    public static void NammoScene()
+    {
+        NammoScalableGrenade prefab = Layouts.StackableGrenadePrefab();
+        FVRViveHand right = NewHand("RightHand");
+        FVRViveHand left = NewHand("LeftHand");
+        NammoScalableGrenade stack = Spawn(prefab, 0f);
+        Grab(right, stack);
+        for (int i = 1; i <= 3; i++)
+        {
+            NammoScalableGrenade single = Spawn(prefab, 0.5f);
+            Grab(left, single);
+            Dock(single, stack);
+            Console.WriteLine("docked a held grenade: " + Stack(stack) + "; left hand holds " + (left.CurrentInteractable != null ? "something" : "nothing"));
+        }
+        NammoScalableGrenade armed = Spawn(prefab, 0.5f);
+        armed.ReleaseLever();
+        Dock(armed, stack);
+        Console.WriteLine("an armed grenade is refused: " + Stack(stack));
+        UnityEngine.Object.Destroy(armed.gameObject);
+
+        Grab(left, stack.BottomCoupler);
+        Press(left, i => i.TouchpadDown = true);
+        Console.WriteLine("coupler held, touchpad down: " + Stack(stack) + "; left hand holds " + left.CurrentInteractable.name);
+        Dock((NammoScalableGrenade)left.CurrentInteractable, stack);
+        Console.WriteLine("docking at once after the detach is refused: " + Stack(stack));
+
+        System.Collections.Generic.List<int> saved = stack.GetGenericInts();
+        NammoScalableGrenade restored = Spawn(prefab, 2f);
+        restored.SetGenericInts(saved);
+        Console.WriteLine("saved [" + string.Join(", ", saved) + "], restored: " + Stack(restored));
+        NammoScalableGrenade duplicate = stack.DuplicateFromSpawnLock(right).GetComponent<NammoScalableGrenade>();
+        Console.WriteLine("spawn-lock duplicate: " + Stack(duplicate));
+
+        right.Input.VelLinearWorld = new Vector3(0f, 2f, 8f);
+        Release(right);
+        Console.WriteLine("thrown at " + right.Input.VelLinearWorld + ": leaves at " + stack.RootRigidbody.velocity);
+        stack.ReleaseLever();
+        Seconds(3.1f);
+    }
 }

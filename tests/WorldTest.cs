@@ -29,6 +29,11 @@ public abstract class WorldTest : IDisposable
         return text;
     }
 
+    protected static void Near(Vector3 expected, Vector3 actual)
+    {
+        Assert.True(expected == actual, "expected " + expected + ", got " + actual);
+    }
+
     public void Dispose()
     {
         Console.SetOut(m_console);
