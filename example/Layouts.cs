@@ -284,4 +284,83 @@ public static class Layouts
         grenade.IFF = 1;
         return grenade;
     }
+
+    /// <summary>A land mine whose fuse socket takes a TM62 fuse; it plants on Environment and is set
+    /// off by bodies on AgentBody.</summary>
+    public static Landmine LandMine(Vector3 position)
+    {
+        GameObject root = Part("Landmine");
+        root.transform.position = position;
+        root.AddComponent<Rigidbody>();
+        root.AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.08f, 0.3f);
+        Landmine mine = root.AddComponent<Landmine>();
+        GameObject socket = Part("FuseSocket", root, new Vector3(0f, 0.05f, 0f));
+        mine.FuseSocket = socket.transform;
+        mine.FuseSocketTrigger = socket.AddComponent<SphereCollider>();
+        mine.FuseSocketTrigger.isTrigger = true;
+        mine.PlacementRayPoint = Part("PlacementRayPoint", root, new Vector3(0f, -0.03f, 0f)).transform;
+        mine.LM_Placement = LayerMask.GetMask("Environment");
+        mine.LM_Trigger = LayerMask.GetMask("AgentBody");
+        mine.FuseVisual = Part("FuseVisual", root, new Vector3(0f, 0.05f, 0f));
+        mine.SpawnOnDetonate = new List<GameObject> { ExplosionPrefab() };
+        mine.AudEvent_FuseInserted = Sound("FuseInserted");
+        mine.AudEvent_FuseRemoved = Sound("FuseRemoved");
+        mine.AudEvent_Armed = Sound("Armed");
+        mine.AudEvent_Planted = Sound("Planted");
+        mine.AudEvent_Triggered = Sound("Triggered");
+        root.SetActive(true);
+        return mine;
+    }
+
+    public static LandmineFuse Fuse(string fuseId, Vector3 position)
+    {
+        GameObject root = Part("Fuse " + fuseId);
+        root.transform.position = position;
+        root.AddComponent<Rigidbody>();
+        root.AddComponent<SphereCollider>().radius = 0.02f;
+        LandmineFuse fuse = root.AddComponent<LandmineFuse>();
+        fuse.FuseID = fuseId;
+        root.SetActive(true);
+        return fuse;
+    }
+
+    /// <summary>A wall on the Environment layer: the plane z = 2, facing -Z.</summary>
+    public static BoxCollider Wall()
+    {
+        GameObject wall = new GameObject("Wall");
+        wall.layer = LayerMask.NameToLayer("Environment");
+        wall.transform.localPosition = new Vector3(0f, 1f, 2.5f);
+        BoxCollider box = wall.AddComponent<BoxCollider>();
+        box.size = new Vector3(10f, 4f, 1f);
+        return box;
+    }
+
+    /// <summary>A sticky proximity mine with its LED; its IFF is left at 0, to come from the player.</summary>
+    public static StickyMineProj StickyMine()
+    {
+        GameObject root = Part("StickyMine");
+        root.AddComponent<Rigidbody>();
+        root.AddComponent<SphereCollider>().radius = 0.04f;
+        StickyMineProj mine = root.AddComponent<StickyMineProj>();
+        mine.LightRenderer = Part("LED", root).AddComponent<Renderer>();
+        mine.AudEvent_Stick = Sound("MineStick");
+        mine.AudEvent_Warning = Sound("MineWarning");
+        mine.SpawnOnExplode.Add(ExplosionPrefab());
+        root.SetActive(true);
+        return mine;
+    }
+
+    /// <summary>A caltrop dispenser prefab (kept inactive) scattering five caltrop prefabs.</summary>
+    public static CaltropDispenser CaltropDispenserPrefab()
+    {
+        GameObject caltrop = Part("Caltrop");
+        caltrop.AddComponent<Rigidbody>();
+        CaltropHazard hazard = caltrop.AddComponent<CaltropHazard>();
+        hazard.StepAudio = Sound("CaltropStep");
+        GameObject root = Part("CaltropDispenser");
+        CaltropDispenser dispenser = root.AddComponent<CaltropDispenser>();
+        dispenser.CaltropPrefab = caltrop;
+        dispenser.CaltropCount = 5;
+        return dispenser;
+    }
 }

@@ -18,6 +18,9 @@ public static class Program
         ["betty"] = ("bouncing mine: pin, stick, arm, launch on a Sosig, explode", Scenes.BettyScene),
         ["semtex"] = ("sticky grenade: lever, throw, stick to a Sosig, beeps, explosion", Scenes.SemtexScene),
         ["nammo"] = ("stackable grenade: dock, refuse, detach, save, throw, scaled explosion", Scenes.NammoScene),
+        ["landmine"] = ("land mine: fuse, plant, arm, proximity, damage", Scenes.LandmineScene),
+        ["stickymine"] = ("sticky proximity mine: stick, scan by IFF, detonate", Scenes.StickyMineScene),
+        ["caltrops"] = ("caltrop dispenser scattering caltrops that hurt Sosigs", Scenes.CaltropScene),
         ["at4sight"] = ("launcher sight cover dragged up", Scenes.AT4SightScene),
     };
 

@@ -317,7 +317,7 @@ public static class Scenes
         Console.WriteLine("the Sosig steps to 2.5 m:");
         Frames();
         Console.WriteLine("launched at " + mine.RootRigidbody.velocity + " m/s");
-        Seconds(0.5f);
+        Seconds(0.6f);
         Console.WriteLine("mine " + (mine != null ? "still there" : "destroyed"));
 
         BouncingBetty resting = Layouts.BouncingMine(new Vector3(2f, 0.02f, 0f));
@@ -426,5 +426,144 @@ public static class Scenes
         Console.WriteLine("thrown at " + right.Input.VelLinearWorld + ": leaves at " + stack.RootRigidbody.velocity);
         stack.ReleaseLever();
         Seconds(3.1f);
+    }
+
+    /// <summary>The host delivers other entering target's trigger.</summary>
+    public static void Enter(Component target, Collider other)
+    {
+        target.gameObject.SendMessage("OnTriggerEnter", other);
+    }
+
+    public static Damage Kinetic(float amount)
+    {
+        return new Damage { Dam_TotalKinetic = amount, Class = Damage.DamageClass.Projectile };
+    }
+
+    public static void LandmineScene()
+    {
+        Layouts.Ground();
+        Landmine mine = Layouts.LandMine(new Vector3(0f, 0.5f, 0f));
+        FVRViveHand right = NewHand("RightHand");
+        FVRViveHand left = NewHand("LeftHand");
+        LandmineFuse wrong = Layouts.Fuse("M1", new Vector3(0.3f, 0.5f, 0f));
+        LandmineFuse fuse = Layouts.Fuse("TM62", new Vector3(0.2f, 0.5f, 0f));
+        Grab(left, wrong);
+        Enter(mine, wrong.GetComponent<Collider>());
+        Console.WriteLine("held M1 fuse enters the socket: inserted " + wrong.IsInserted);
+        Release(left);
+        Enter(mine, fuse.GetComponent<Collider>());
+        Console.WriteLine("loose TM62 fuse enters the socket: inserted " + fuse.IsInserted);
+        Grab(left, fuse);
+        Enter(mine, fuse.GetComponent<Collider>());
+        Console.WriteLine("held TM62 fuse enters the socket: inserted " + fuse.IsInserted + ", held " + fuse.IsHeld + ", rigidbody " + (fuse.RootRigidbody != null)
+            + ", parent " + fuse.transform.parent.name + ", layer " + LayerMask.LayerToName(fuse.gameObject.layer) + ", fuse visual " + mine.FuseVisual.activeSelf);
+
+        Grab(right, mine);
+        mine.transform.position = new Vector3(0f, 0.1f, 0f);
+        Release(right);
+        Console.WriteLine("let go 0.07 m over the ground: at " + mine.transform.position + ", kinematic " + mine.RootRigidbody.isKinematic);
+        Seconds(1.6f);
+        Sosig sosig = Layouts.Sosig(new Vector3(3f, 0f, 0f), 2);
+        Seconds(0.5f);
+        Console.WriteLine("a Sosig 3 m away: mine " + (mine != null ? "still there" : "gone"));
+        sosig.transform.position = new Vector3(1f, -1f, 0f);
+        Console.WriteLine("the Sosig steps to 1 m:");
+        Seconds(0.2f);
+        Console.WriteLine("mine " + (mine != null ? "still there" : "gone"));
+
+        Landmine second = Layouts.LandMine(new Vector3(2f, 0.5f, 0f));
+        Console.WriteLine("second mine, no fuse, takes 100 damage:");
+        ((IFVRDamageable)second).Damage(Kinetic(100f));
+        LandmineFuse secondFuse = Layouts.Fuse("TM62", new Vector3(2f, 0.6f, 0f));
+        Grab(left, secondFuse);
+        Enter(second, secondFuse.GetComponent<Collider>());
+        Grab(left, secondFuse);
+        Frames();
+        Console.WriteLine("its fuse grabbed back out: at " + secondFuse.transform.position + ", rigidbody " + (secondFuse.RootRigidbody != null) + ", parent " + (secondFuse.transform.parent != null ? secondFuse.transform.parent.name : "none"));
+        Enter(second, secondFuse.GetComponent<Collider>());
+        Console.WriteLine("put straight back: inserted " + secondFuse.IsInserted);
+        Seconds(0.5f);
+        Enter(second, secondFuse.GetComponent<Collider>());
+        Console.WriteLine("0.5 s later: inserted " + secondFuse.IsInserted);
+        Console.WriteLine("unarmed with its fuse, takes 3 then 5 damage:");
+        ((IFVRDamageable)second).Damage(Kinetic(3f));
+        ((IFVRDamageable)second).Damage(Kinetic(5f));
+        Frames();
+    }
+
+    public static void StickyMineScene()
+    {
+        Layouts.Player(1);
+        BoxCollider wall = Layouts.Wall();
+        StickyMineProj mine = Layouts.StickyMine();
+        FVRViveHand hand = NewHand("RightHand");
+        Console.WriteLine("mine IFF from the player: " + mine.IFF);
+        Grab(hand, mine);
+        hand.Input.VelLinearWorld = new Vector3(0f, 0f, 8f);
+        Release(hand);
+        Scenes.Hit(mine, wall, new Vector3(0f, 1f, 2f), Vector3.back);
+        Console.WriteLine("thrown into the wall: at " + mine.transform.position + ", kinematic " + mine.RootRigidbody.isKinematic);
+        Layouts.Sosig(new Vector3(1f, 0f, 1f), 1);
+        Seconds(0.5f);
+        Console.WriteLine("a friendly Sosig 1.4 m away: mine " + (mine != null ? "still there" : "gone"));
+        Console.WriteLine("an enemy Sosig walks up to 2.9 m:");
+        Layouts.Sosig(new Vector3(-2f, 0f, 0f), 2);
+        Frames(6);
+        Seconds(0.4f);
+        Console.WriteLine("mine " + (mine != null ? "still there" : "gone"));
+        Frames();
+
+        StickyMineProj second = Layouts.StickyMine();
+        Sosig target = Layouts.Sosig(new Vector3(0f, 0f, 10f), 1);
+        Scenes.Hit(second, target.Links[0].GetComponent<Collider>(), new Vector3(0f, 1.6f, 9.8f), Vector3.back);
+        target.transform.position += new Vector3(0f, 0f, 1f);
+        Frames();
+        Console.WriteLine("second mine stuck to a friendly Sosig's head, the Sosig walks 1 m: mine at " + second.transform.position);
+        Grab(hand, second);
+        Console.WriteLine("picked up: kinematic " + second.RootRigidbody.isKinematic + ", ignores the Sosig " + Physics.GetIgnoreCollision(second.GetComponent<Collider>(), target.Links[1].GetComponent<Collider>()));
+        Console.WriteLine("shot while in the hand:");
+        second.Damage(Kinetic(1f));
+        Frames();
+        Console.WriteLine("hand holds " + (hand.CurrentInteractable != null ? "the mine" : "nothing") + ", mine " + (second != null ? "still there" : "gone"));
+    }
+
+    /// <summary>The caltrops lying around the origin, found by their trigger spheres.</summary>
+    public static CaltropHazard[] Caltrops()
+    {
+        Collider[] near = Physics.OverlapSphere(Vector3.zero, 1f, ~0, QueryTriggerInteraction.Collide);
+        return Array.FindAll(Array.ConvertAll(near, c => c.GetComponent<CaltropHazard>()), c => c != null);
+    }
+
+    public static void CaltropScene()
+    {
+        UnityEngine.Random.InitState(7);
+        FVRPlayerBody player = Layouts.Player();
+        CaltropDispenser prefab = Layouts.CaltropDispenserPrefab();
+        UnityEngine.Object.Instantiate(prefab.gameObject, Vector3.zero, Quaternion.identity);
+        Frames();
+        CaltropHazard[] caltrops = Caltrops();
+        foreach (CaltropHazard caltrop in caltrops)
+        {
+            Console.WriteLine("caltrop at " + caltrop.transform.position + ", velocity " + caltrop.GetComponent<Rigidbody>().velocity + " (" + caltrop.GetComponent<Rigidbody>().velocity.magnitude.ToString("0.00") + " m/s)");
+        }
+        CaltropDispenser empty = UnityEngine.Object.Instantiate(prefab, Vector3.zero, Quaternion.identity);
+        empty.CaltropPrefab = null;
+        Frames();
+        Console.WriteLine("dispenser without a prefab: " + (empty != null ? "still there" : "gone"));
+
+        Sosig sosig = Layouts.Sosig(new Vector3(0f, 0f, 0f), 2);
+        Collider foot = sosig.Links[1].GetComponent<Collider>();
+        Enter(caltrops[0], foot);
+        Console.WriteLine("a Sosig steps on a fresh caltrop: caltrop " + (caltrops[0] != null ? "still there" : "gone"));
+        Seconds(0.5f);
+        Enter(caltrops[0], foot);
+        Frames();
+        Console.WriteLine("armed caltrop: " + (caltrops[0] != null ? "still there" : "gone"));
+        sosig.BodyState = Sosig.SosigBodyState.Dead;
+        Enter(caltrops[1], foot);
+        Console.WriteLine("a dead Sosig on another: " + (caltrops[1] != null ? "still there" : "gone"));
+        caltrops[2].AffectsPlayer = true;
+        Console.WriteLine("the player steps on one that affects the player:");
+        Enter(caltrops[2], player.GetComponentInChildren<Collider>());
     }
 }
