@@ -12,7 +12,7 @@ namespace UnityEngine
 {
     internal static class Cloner
     {
-        public static T Clone<T>(T original, Vector3? position, Quaternion rotation) where T : Object
+        public static T Clone<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             GameObject source = original is Component comp ? comp.gameObject : original as GameObject;
             Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -22,11 +22,8 @@ namespace UnityEngine
             {
                 if (pair.Key is Component c && !(c is Transform)) CopyFields(c, pair.Value, map);
             }
-            if (position.HasValue)
-            {
-                root.transform.position = position.Value;
-                root.transform.rotation = rotation;
-            }
+            root.transform.position = position;
+            root.transform.rotation = rotation;
             root.m_activeSelf = false;
             root.SetActive(true);
             return (T)map[original];

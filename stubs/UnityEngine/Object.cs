@@ -19,11 +19,6 @@ namespace UnityEngine
             if (!(obj is null) && !obj.m_destroyed) World.DestroyNow(obj);
         }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return Cloner.Clone(original, null, Quaternion.identity);
-        }
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return Cloner.Clone(original, position, rotation);

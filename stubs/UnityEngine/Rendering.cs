@@ -21,7 +21,6 @@ namespace UnityEngine
         private readonly HashSet<string> m_keywords = new HashSet<string>();
 
         public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_keywords.Contains(keyword);
     }
 
     public class MaterialPropertyBlock

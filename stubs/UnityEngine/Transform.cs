@@ -54,12 +54,6 @@ namespace UnityEngine
             set => localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value;
         }
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
-
         public Vector3 localEulerAngles
         {
             get => localRotation.eulerAngles;

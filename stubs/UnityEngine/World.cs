@@ -15,7 +15,7 @@ namespace UnityEngine
         private static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
         private static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
 
-        public static int Frame { get; private set; }
+        internal static int Frame { get; private set; }
 
         /// <summary>Steps one frame of deltaTime seconds.</summary>
         public static void Step(float deltaTime)
