@@ -86,7 +86,7 @@ public static class Scenes
         }
     }
 
-    private static void Pull(FVRViveHand hand, float trigger, int frames = 1)
+    public static void Pull(FVRViveHand hand, float trigger, int frames = 1)
     {
         hand.Input.TriggerFloat = trigger;
         Frames(frames);
@@ -330,7 +330,7 @@ public static class Scenes
         Console.WriteLine("picked up: kinematic " + resting.RootRigidbody.isKinematic);
     }
 
-    private static string Led(Semtex_MW4 semtex)
+    public static string Led(Semtex_MW4 semtex)
     {
         MaterialPropertyBlock block = new MaterialPropertyBlock();
         semtex.LightRenderer.GetPropertyBlock(block);

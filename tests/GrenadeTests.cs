@@ -71,13 +71,6 @@ public class GrenadeTests : WorldTest
         Assert.False(mine.RootRigidbody.isKinematic);
     }
 
-    private static string Led(Semtex_MW4 semtex)
-    {
-        MaterialPropertyBlock block = new MaterialPropertyBlock();
-        semtex.LightRenderer.GetPropertyBlock(block);
-        return block.GetColor(Shader.PropertyToID("_EmissionColor")).ToString();
-    }
-
     [Fact]
     public void StickyGrenadePopsItsLeverSticksToASosigFollowsItAndExplodes()
     {
@@ -115,7 +108,7 @@ public class GrenadeTests : WorldTest
         Seconds(1.5f);
         Assert.True(TakeLog().Split("sound Beep").Length > early);
         Assert.True(semtex.WarningParticles.isPlaying);
-        Assert.NotEqual(default(Color).ToString(), Led(semtex));
+        Assert.NotEqual(default(Color).ToString(), Scenes.Led(semtex));
         Seconds(0.5f);
         Assert.True(semtex == null);
         Assert.Contains("Semtex: fuse out", TakeLog());

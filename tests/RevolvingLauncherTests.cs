@@ -20,8 +20,7 @@ public class RevolvingLauncherTests : WorldTest
 
     private void Pull(float trigger, int frames = 1)
     {
-        m_hand.Input.TriggerFloat = trigger;
-        Frames(frames);
+        Scenes.Pull(m_hand, trigger, frames);
     }
 
     private void Load(int chamber, FireArmRoundClass roundClass)
