@@ -72,7 +72,7 @@ public class GrenadeTests : WorldTest
     }
 
     [Fact]
-    public void StickyGrenadePopsItsLeverSticksToASosigFollowsItAndExplodes()
+    public void StickyGrenadePopsItsLeverWaitsInASlotSticksToASosigFollowsItAndExplodes()
     {
         Semtex_MW4 semtex = Layouts.StickyGrenade();
         Sosig sosig = Layouts.Sosig(new Vector3(0f, 0f, 4f), 2);
@@ -88,6 +88,12 @@ public class GrenadeTests : WorldTest
         Release(m_hand);
         Scenes.Hit(semtex, sosig.Links[1].GetComponent<Collider>(), new Vector3(0f, 1.1f, 3.8f), Vector3.back);
         Assert.False(semtex.RootRigidbody.isKinematic);
+        Grab(m_hand, semtex);
+        semtex.EndInteractionIntoInventorySlot(m_hand, new GameObject("QuickBeltSlot").AddComponent<FVRQuickBeltSlot>());
+        Seconds(1f);
+        Assert.False(semtex.IsFused());
+        Grab(m_hand, semtex);
+        Release(m_hand);
         Frames(2);
         Assert.True(semtex.IsFused());
         Scenes.Hit(semtex, sosig.Links[1].GetComponent<Collider>(), new Vector3(0f, 1.1f, 3.8f), Vector3.back);

@@ -106,13 +106,22 @@ public class MineAndCaltropTests : WorldTest
     }
 
     [Fact]
-    public void DamageSetsOffAnArmedMineAtTheThresholdAndAnUnarmedFusedOneAtFiveTimes()
+    public void DamageSetsOffAnArmedMineAtTheThresholdAndAnUnarmedFusedOneAtFiveTimesButNotABeltedOne()
     {
         Landmine bare = Layouts.LandMine(new Vector3(5f, 0.5f, 0f));
         ((IFVRDamageable)bare).Damage(Scenes.Kinetic(100f));
         Landmine fused = Layouts.LandMine(new Vector3(0f, 0.5f, 0f));
         Insert(fused, Layouts.Fuse("TM62", Vector3.zero));
         ((IFVRDamageable)fused).Damage(Scenes.Kinetic(4.9f));
+        Frames();
+        Assert.True(fused != null);
+        Layouts.Ground();
+        DropOnto(fused, 0.1f);
+        Seconds(1.6f);
+        Grab(m_hand, fused);
+        fused.EndInteractionIntoInventorySlot(m_hand, new GameObject("QuickBeltSlot").AddComponent<FVRQuickBeltSlot>());
+        Seconds(2f);
+        ((IFVRDamageable)fused).Damage(Scenes.Kinetic(1f));
         Frames();
         Assert.True(fused != null);
         DropOnto(fused, 2f);

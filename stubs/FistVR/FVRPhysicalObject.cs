@@ -49,6 +49,12 @@ namespace FistVR
             m_colliders = GetComponentsInChildren<Collider>(true);
         }
 
+        public override void BeginInteraction(FVRViveHand hand)
+        {
+            base.BeginInteraction(hand);
+            QuickbeltSlot = null;
+        }
+
         /// <summary>On release the body takes the hand's velocity times ThrowVelMultiplier.</summary>
         public override void EndInteraction(FVRViveHand hand)
         {
@@ -58,7 +64,7 @@ namespace FistVR
 
         public virtual void EndInteractionIntoInventorySlot(FVRViveHand hand, FVRQuickBeltSlot slot)
         {
-            EndInteraction(hand);
+            base.EndInteraction(hand);
             QuickbeltSlot = slot;
         }
 
