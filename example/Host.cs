@@ -38,6 +38,12 @@ public static class Host
         hand.CurrentInteractable.EndInteraction(hand);
     }
 
+    /// <summary>Lets go of o into a new inventory slot.</summary>
+    public static void Belt(FVRViveHand hand, FVRPhysicalObject o)
+    {
+        o.EndInteractionIntoInventorySlot(hand, new GameObject("QuickBeltSlot").AddComponent<FVRQuickBeltSlot>());
+    }
+
     /// <summary>Sets input edges for one frame, steps it, then clears them.</summary>
     public static void Press(FVRViveHand hand, Action<HandInput> set)
     {

@@ -347,7 +347,7 @@ public static class Scenes
         Press(hand, i => i.TouchpadDown = true);
         Press(hand, i => i.TouchpadDown = true);
         Console.WriteLine("lever popped in the hand: real handle flies at " + semtex.RealHandle.GetComponent<Rigidbody>().velocity + ", fused " + semtex.IsFused());
-        semtex.EndInteractionIntoInventorySlot(hand, new GameObject("QuickBeltSlot").AddComponent<FVRQuickBeltSlot>());
+        Belt(hand, semtex);
         Seconds(1f);
         Console.WriteLine("belted for 1 s: fused " + semtex.IsFused());
         Grab(hand, semtex);
@@ -444,6 +444,14 @@ public static class Scenes
         return new Damage { Dam_TotalKinetic = amount, Class = Damage.DamageClass.Projectile };
     }
 
+    /// <summary>Picks the mine up and lets go of it at the given height.</summary>
+    public static void DropOnto(FVRViveHand hand, Landmine mine, float height)
+    {
+        Grab(hand, mine);
+        mine.transform.position = new Vector3(mine.transform.position.x, height, 0f);
+        Release(hand);
+    }
+
     public static void LandmineScene()
     {
         Layouts.Ground();
@@ -463,19 +471,15 @@ public static class Scenes
         Console.WriteLine("held TM62 fuse enters the socket: inserted " + fuse.IsInserted + ", held " + fuse.IsHeld + ", rigidbody " + (fuse.RootRigidbody != null)
             + ", parent " + fuse.transform.parent.name + ", layer " + LayerMask.LayerToName(fuse.gameObject.layer) + ", fuse visual " + mine.FuseVisual.activeSelf);
 
-        Grab(right, mine);
-        mine.transform.position = new Vector3(0f, 0.1f, 0f);
-        Release(right);
+        DropOnto(right, mine, 0.1f);
         Console.WriteLine("let go 0.07 m over the ground: at " + mine.transform.position + ", kinematic " + mine.RootRigidbody.isKinematic);
         Seconds(1.6f);
         Grab(right, mine);
-        mine.EndInteractionIntoInventorySlot(right, new GameObject("QuickBeltSlot").AddComponent<FVRQuickBeltSlot>());
+        Belt(right, mine);
         Seconds(2f);
         ((IFVRDamageable)mine).Damage(Kinetic(1f));
         Console.WriteLine("picked up and belted over the ground, 2 s, 1 damage: mine " + (mine != null ? "still there" : "gone") + ", kinematic " + mine.RootRigidbody.isKinematic);
-        Grab(right, mine);
-        mine.transform.position = new Vector3(0f, 0.1f, 0f);
-        Release(right);
+        DropOnto(right, mine, 0.1f);
         Seconds(1.6f);
         Sosig sosig = Layouts.Sosig(new Vector3(3f, 0f, 0f), 2);
         Seconds(0.5f);

@@ -89,7 +89,7 @@ public class GrenadeTests : WorldTest
         Scenes.Hit(semtex, sosig.Links[1].GetComponent<Collider>(), new Vector3(0f, 1.1f, 3.8f), Vector3.back);
         Assert.False(semtex.RootRigidbody.isKinematic);
         Grab(m_hand, semtex);
-        semtex.EndInteractionIntoInventorySlot(m_hand, new GameObject("QuickBeltSlot").AddComponent<FVRQuickBeltSlot>());
+        Belt(m_hand, semtex);
         Seconds(1f);
         Assert.False(semtex.IsFused());
         Grab(m_hand, semtex);

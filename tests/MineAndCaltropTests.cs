@@ -18,13 +18,6 @@ public class MineAndCaltropTests : WorldTest
         Scenes.Enter(mine, fuse.GetComponent<Collider>());
     }
 
-    private void DropOnto(Landmine mine, float height)
-    {
-        Grab(m_hand, mine);
-        mine.transform.position = new Vector3(mine.transform.position.x, height, 0f);
-        Release(m_hand);
-    }
-
     [Fact]
     public void FusedMinePlantsArmsAndIsSetOffByABodyNearby()
     {
@@ -41,7 +34,7 @@ public class MineAndCaltropTests : WorldTest
         Assert.True(mine.FuseVisual.activeSelf);
         Assert.Contains("sound FuseInserted", TakeLog());
 
-        DropOnto(mine, 0.1f);
+        Scenes.DropOnto(m_hand, mine, 0.1f);
         Near(new Vector3(0f, -0.02f, 0f), mine.transform.position);
         Assert.True(mine.RootRigidbody.isKinematic);
         Assert.Contains("sound Planted", TakeLog());
@@ -88,10 +81,10 @@ public class MineAndCaltropTests : WorldTest
         BoxCollider ground = Layouts.Ground();
         Landmine mine = Layouts.LandMine(new Vector3(0f, 0.5f, 0f));
         mine.RequiresFuse = false;
-        DropOnto(mine, 0.3f);
+        Scenes.DropOnto(m_hand, mine, 0.3f);
         Assert.False(mine.RootRigidbody.isKinematic);
         ground.gameObject.AddComponent<Rigidbody>();
-        DropOnto(mine, 0.1f);
+        Scenes.DropOnto(m_hand, mine, 0.1f);
         Assert.False(mine.RootRigidbody.isKinematic);
         Object.DestroyImmediate(ground.GetComponent<Rigidbody>());
         Scenes.Hit(mine, ground, new Vector3(0f, 0f, 0f), new Vector3(1f, 0.2f, 0f));
@@ -116,15 +109,15 @@ public class MineAndCaltropTests : WorldTest
         Frames();
         Assert.True(fused != null);
         Layouts.Ground();
-        DropOnto(fused, 0.1f);
+        Scenes.DropOnto(m_hand, fused, 0.1f);
         Seconds(1.6f);
         Grab(m_hand, fused);
-        fused.EndInteractionIntoInventorySlot(m_hand, new GameObject("QuickBeltSlot").AddComponent<FVRQuickBeltSlot>());
+        Belt(m_hand, fused);
         Seconds(2f);
         ((IFVRDamageable)fused).Damage(Scenes.Kinetic(1f));
         Frames();
         Assert.True(fused != null);
-        DropOnto(fused, 2f);
+        Scenes.DropOnto(m_hand, fused, 2f);
         Seconds(1.6f);
         ((IFVRDamageable)fused).Damage(Scenes.Kinetic(1f));
         Frames();
