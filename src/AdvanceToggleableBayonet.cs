@@ -202,7 +202,7 @@ public class AdvanceToggleableBayonet : FVRInteractiveObject
                 m_fa.PlayAudioEvent(FirearmAudioEventType.StockOpen, 1.0f);
             }
 
-            if (EnableDebugLogging)
+            if (EnableDebugLogging && m_fa != null)
             {
                 Debug.Log($"[AdvanceToggleableBayonet] Bayonet Deployed. BladeLength set to: {m_fa.MP.BladeLength:F2}");
             }

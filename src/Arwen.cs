@@ -431,7 +431,7 @@ public class Arwen : FVRFireArm
         }
 
         FVRFireArmChamber chamber = Chambers[m_curChamber];
-        if (chamber == null || !chamber.IsFull)
+        if (chamber == null || !chamber.IsFull || !chamber.IsSpent)
         {
             return;
         }

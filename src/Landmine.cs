@@ -308,6 +308,12 @@ public class Landmine : FVRPhysicalObject, IFVRDamageable
 			return;
 		}
 
+		// Only stick to static surfaces, not movable objects
+		if (contact.otherCollider.attachedRigidbody != null)
+		{
+			return;
+		}
+
 		// Only accept upward/outward surfaces (no steep walls)
 		if (Vector3.Angle(Vector3.up, contact.normal) > 60f)
 		{

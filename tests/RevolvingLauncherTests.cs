@@ -70,12 +70,14 @@ public class RevolvingLauncherTests : WorldTest
     }
 
     [Fact]
-    public void InfiniteAmmoFromTheSceneOrThePlayerKeepsTheChamberUnspent()
+    public void InfiniteAmmoFromTheSceneOrThePlayerKeepsTheRoundInItsChamber()
     {
         GM.CurrentSceneSettings.IsAmmoInfinite = true;
         Pull(1f);
         Assert.False(m_arwen.Chambers[0].IsSpent);
         Pull(0f, 20);
+        Assert.True(m_arwen.Chambers[0].IsFull);
+        Assert.DoesNotContain("ejected", TakeLog());
         GM.CurrentSceneSettings.IsAmmoInfinite = false;
         GM.CurrentPlayerBody.IsInfiniteAmmo = true;
         Load(1, FireArmRoundClass.HE);
