@@ -186,11 +186,11 @@ public class ArwenCylinder : FVRInteractiveObject
 		return Mathf.Clamp(nearestIndex, 0, NumChambers - 1);
 	}
 
-	public Quaternion GetLocalRotationFromCylinder(int cylinder)
+	public Quaternion GetLocalRotationFromCylinder(int chamberIndex)
 	{
 		if (NumChambers <= 0) return Quaternion.identity;
 		// Negated to match GetClosestChamberIndex, so chamber 1 of 5 lands at 288°, not 72°.
-		float angle = Mathf.Repeat((float)cylinder * (360f / NumChambers) * -1f, 360f);
+		float angle = Mathf.Repeat(-chamberIndex * (360f / NumChambers), 360f);
 		return Quaternion.Euler(0f, 0f, angle);
 	}
 }

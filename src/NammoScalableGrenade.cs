@@ -500,11 +500,10 @@ public class NammoScalableGrenade : PinnedGrenade
             return;
         }
 
-        float stackF = (float)m_stackCount;
         // Damage and force grow linearly, and distances grow with the square root. A stack of 4
         // gives 4x damage and 2x radius, and particles at 1 + 0.2 * 3 = 1.6x.
-        float linearScaleDistance = Mathf.Sqrt(stackF);
-        float visualParticleScale = 1.0f + (ParticleScalePerModule * (stackF - 1f));
+        float linearScaleDistance = Mathf.Sqrt(m_stackCount);
+        float visualParticleScale = 1.0f + (ParticleScalePerModule * (m_stackCount - 1));
 
         for (int i = 0; i < ExplosionPrefabs.Count; i++)
         {
@@ -513,7 +512,7 @@ public class NammoScalableGrenade : PinnedGrenade
                 GameObject explosionInstance = Instantiate(ExplosionPrefabs[i], transform.position, Quaternion.identity);
 
                 // Apply visual particle scaling so fire, firework, or smoke geometry grows bigger per stack size
-                if (stackF > 1f)
+                if (m_stackCount > 1)
                 {
                     explosionInstance.transform.localScale *= visualParticleScale;
                 }
@@ -522,8 +521,8 @@ public class NammoScalableGrenade : PinnedGrenade
                 if (expComp != null)
                 {
                     expComp.IFF = IFF;
-                    expComp.MaxDam *= stackF;
-                    expComp.ExplosiveForce *= stackF;
+                    expComp.MaxDam *= m_stackCount;
+                    expComp.ExplosiveForce *= m_stackCount;
                     expComp.ExplosionRadius *= linearScaleDistance;
                     expComp.ForceRadius *= linearScaleDistance;
                     expComp.MaxStun *= linearScaleDistance;
