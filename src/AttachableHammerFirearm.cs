@@ -58,12 +58,12 @@ public class AttachableHammerFirearm : AttachableFirearm
 
         if (Trigger != null)
         {
-            float triggerRot = hand.Input.TriggerFloat;
+            float triggerFloat = hand.Input.TriggerFloat;
             // Trigger 0 maps to TriggerForwardBackRots.x and 1 maps to .y. For example, 0 and 20
             // at half pull gives 10 degrees.
-            float targetZ = Mathf.Lerp(TriggerForwardBackRots.x, TriggerForwardBackRots.y, triggerRot);
+            float targetX = Mathf.Lerp(TriggerForwardBackRots.x, TriggerForwardBackRots.y, triggerFloat);
             Vector3 localEuler = Trigger.localEulerAngles;
-            localEuler.x = targetZ;
+            localEuler.x = targetX;
             Trigger.localEulerAngles = localEuler;
         }
 

@@ -122,14 +122,14 @@ public class ClosedBoltHandleCatch : MonoBehaviour
 					// Read before LockBolt so the check reflects the position at the press. The
 					// sear sound fallback plays only at exactly Locked, and behind it there is no
 					// sound unless a custom one is set.
-					bool playedOnlyOnSear = Weapon.Bolt.CurPos == ClosedBolt.BoltPos.Locked;
+					bool isAtLockPoint = Weapon.Bolt.CurPos == ClosedBolt.BoltPos.Locked;
 					Weapon.Bolt.LockBolt();
 
 					if (AudEvent_BoltCatch != null)
 					{
 						Weapon.PlayAudioAsHandling(AudEvent_BoltCatch, Handle.transform.position);
 					}
-					else if (playedOnlyOnSear)
+					else if (isAtLockPoint)
 					{
 						Weapon.PlayAudioEvent(FirearmAudioEventType.CatchOnSear, 1f);
 					}
@@ -183,14 +183,14 @@ public class ClosedBoltHandleCatch : MonoBehaviour
 		{
 			if (!Weapon.Bolt.IsBoltLocked())
 			{
-				bool playedOnlyOnSear = Weapon.Bolt.CurPos == ClosedBolt.BoltPos.Locked;
+				bool isAtLockPoint = Weapon.Bolt.CurPos == ClosedBolt.BoltPos.Locked;
 				Weapon.Bolt.LockBolt();
 
 				if (AudEvent_BoltCatch != null)
 				{
 					Weapon.PlayAudioAsHandling(AudEvent_BoltCatch, Weapon.Bolt.transform.position);
 				}
-				else if (playedOnlyOnSear)
+				else if (isAtLockPoint)
 				{
 					Weapon.PlayAudioEvent(FirearmAudioEventType.CatchOnSear, 1f);
 				}

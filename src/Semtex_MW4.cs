@@ -235,7 +235,7 @@ public class Semtex_MW4 : PinnedGrenade
 			float progress = Mathf.Clamp01(1f - (fuseTime / startFuseTime));
 
 			// Squared so the pace speeds up late: progress 0.5 gives 0.25.
-			float easeInOut = progress * progress;
+			float easeIn = progress * progress;
 			float emissionMultiplier = 0f;
 
 			if (UseFixedFuseAudio)
@@ -253,7 +253,7 @@ public class Semtex_MW4 : PinnedGrenade
 
 				// Pulse rate goes from 1.5 Hz to 16 Hz. At progress 0.5: 1.5 + 0.25 * 14.5 = 5.125
 				// Hz.
-				float pulseSpeed = Mathf.Lerp(1.5f, 16.0f, easeInOut);
+				float pulseSpeed = Mathf.Lerp(1.5f, 16.0f, easeIn);
 				float rawPulse = (Mathf.Sin(Time.time * pulseSpeed * Mathf.PI * 2f) + 1f) * 0.5f;
 				emissionMultiplier = rawPulse * MaxEmissionIntensity;
 			}
@@ -261,7 +261,7 @@ public class Semtex_MW4 : PinnedGrenade
 			{
 				// With the defaults at progress 0.5: 0.8 + (0.08 - 0.8) * 0.25 = 0.62 s between
 				// beeps.
-				float beepInterval = Mathf.Lerp(MaxBeepInterval, MinBeepInterval, easeInOut);
+				float beepInterval = Mathf.Lerp(MaxBeepInterval, MinBeepInterval, easeIn);
 				m_beepTimer -= Time.deltaTime;
 				if (m_beepTimer <= 0f)
 				{
